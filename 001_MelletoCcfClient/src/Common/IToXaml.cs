@@ -1,0 +1,25 @@
+using System.Windows.Documents;
+using HtmlAgilityPack;
+
+namespace Melleto.CcfClient.Common
+{
+    public class IToXaml : HtmlTypeBase
+    {
+        public override string TagName
+        {
+            get
+            {
+                return "i";
+            }
+        }
+
+        public override void ApplyType(HtmlAgilityPack.HtmlNode htmlNode, System.Windows.Documents.Block block, int forumType)
+        {
+            var quote = (htmlNode.ParentNode != null && htmlNode.ParentNode.Name == "p"
+                && htmlNode.ParentNode.Attributes != null
+                && htmlNode.ParentNode.Attributes["class"] != null
+                && htmlNode.ParentNode.Attributes["class"].Value == "quote");
+            TextToRun(htmlNode.InnerText, block, quote, false, true);
+        }
+    } 
+}
