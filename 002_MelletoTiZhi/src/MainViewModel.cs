@@ -97,10 +97,9 @@ namespace Melleto.TiZhi
                        let i = askList.IndexOf(n)
                        select new { Index = i, Value = n };
             // Resume just after the last saved answer. The index is set to that question so the
-            // AskNext call moves one past it. This needs at least one pick for the test and that
-            // question in the gender-filtered list, otherwise FirstOrDefault yields null and this
-            // throws.
-            askIndex = list.Where(v => v.Value.Id == lastPick.AskId).FirstOrDefault().Index;
+            // AskNext call moves one past it; a test with no saved answer yet starts at the first
+            // question.
+            askIndex = lastPick == null ? -1 : list.Where(v => v.Value.Id == lastPick.AskId).FirstOrDefault().Index;
             AskNext();
         }
 
