@@ -247,7 +247,17 @@ namespace System.Windows
     }
 
     public class Settings { public bool EnableFrameRateCounter { get; set; } }
-    public class SilverlightHost { public Settings Settings { get; } = new Settings(); }
+    public class SilverlightHost
+    {
+        public Settings Settings { get; } = new Settings();
+        public Content Content { get; } = new Content();
+    }
+    /// <summary>The phone's screen, 480 x 800.</summary>
+    public class Content
+    {
+        public double ActualWidth => 480;
+        public double ActualHeight => 800;
+    }
 
     public class Application
     {

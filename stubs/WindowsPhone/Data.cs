@@ -55,6 +55,7 @@ namespace System.Windows.Data
             foreach (var w in watched) w.PropertyChanged -= SourceChanged;
             watched.Clear();
             object value = binding.Source ?? target.InheritedDataContext();
+            if (value == null) return;
             leaf = null;
             leafProperty = null;
             var parts = (binding.Path?.Path ?? string.Empty).Split(new[] { '.' }, StringSplitOptions.RemoveEmptyEntries);
@@ -70,7 +71,6 @@ namespace System.Windows.Data
             var targetProperty = target.GetType().GetProperty(Property);
             if (binding.Converter != null)
                 value = binding.Converter.Convert(value, targetProperty?.PropertyType, binding.ConverterParameter, CultureInfo.CurrentCulture);
-            if (value == null && binding.Source == null && target.InheritedDataContext() == null) return;
             XamlLoader.SetMember(target, Property, value);
         }
 

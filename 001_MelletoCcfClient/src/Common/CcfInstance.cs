@@ -199,6 +199,7 @@ namespace Melleto.CcfClient.Common
             var urlType = type == 1 ? "live/" : "bbs/";
             var request = (HttpWebRequest)HttpWebRequest.Create(_ccfHost + urlType + url);
             request.AllowAutoRedirect = false;
+            request.AllowReadStreamBuffering = true;
             request.Method = "GET";
             request.UserAgent = _ccfUserAgent;
             request.CookieContainer = _ccfCookie;

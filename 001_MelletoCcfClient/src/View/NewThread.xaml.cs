@@ -8,7 +8,6 @@ using GalaSoft.MvvmLight.Messaging;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using Melleto.CcfClient.Common;
-using Melleto.CcfClient.Resources;
 
 namespace Melleto.CcfClient.View
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using Melleto.CcfClient.Common;
 using Melleto.CcfClient.Model;
-using Melleto.CcfClient.Resources;
 using GalaSoft.MvvmLight.Messaging;
 using HtmlAgilityPack;
 using System.Linq;

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using Melleto.CcfClient.Common;
-using Melleto.CcfClient.Resources;
 using GalaSoft.MvvmLight.Messaging;
 using Melleto.CcfClient.ViewModel;
 
