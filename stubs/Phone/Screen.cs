@@ -112,9 +112,9 @@ namespace Phone
                     {
                         var c = list.Containers[i];
                         var index = i;
-                        targets.Add(new Target { Label = Text(c), Tap = () => list.SelectedIndex = index });
                         var inner = new StringBuilder();
                         Walk(c, inner, 0);
+                        targets.Add(new Target { Label = Text(c), Tap = () => list.SelectedIndex = index });
                         Line(sb, depth, "- " + inner.ToString().Trim().Replace("\n", "\n" + new string(' ', depth * 2 + 2)));
                     }
                     return;

@@ -74,6 +74,7 @@ namespace System.Windows.Controls
         internal override IEnumerable<DependencyObject> LogicalChildren() { if (content is DependencyObject d) yield return d; }
     }
 
+    [ContentProperty("Content")]
     public class UserControl : Control
     {
         private UIElement content;
@@ -81,7 +82,6 @@ namespace System.Windows.Controls
         internal override IEnumerable<DependencyObject> LogicalChildren() { if (content != null) yield return content; }
     }
 
-    [ContentProperty("Content")]
     public class Page : UserControl { }
 
     public class Button : ButtonBase { }

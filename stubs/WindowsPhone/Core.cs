@@ -374,7 +374,7 @@ namespace System.Windows.Threading
         }
 
         /// <summary>Runs queued work and due timers until nothing is queued, pending or loading.</summary>
-        public void RunUntilIdle(TimeSpan limit)
+        public void RunUntilIdle(TimeSpan limit, int quietMilliseconds = 60)
         {
             var end = DateTime.UtcNow + limit;
             var quietSince = DateTime.UtcNow;
@@ -392,7 +392,7 @@ namespace System.Windows.Threading
                     if (next == null)
                     {
                         var idle = timers.Count == 0 && !Busy();
-                        if (idle && DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(60)) return;
+                        if (idle && DateTime.UtcNow - quietSince > TimeSpan.FromMilliseconds(quietMilliseconds)) return;
                         Monitor.Wait(gate, 15);
                         continue;
                     }

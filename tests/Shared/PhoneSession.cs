@@ -17,11 +17,17 @@ namespace Melleto.Tests
         public string Storage { get; }
         public string Screen { get; private set; }
 
-        public PhoneSession(string appProject, string app, string storage = null, params (string Name, string Value)[] env)
+        /// <summary>A program built in this configuration: project folder, assembly name.</summary>
+        public static string Built(string project, string assembly)
         {
             var root = AppContext.BaseDirectory;
             while (!File.Exists(Path.Combine(root, "Melleto.sln"))) root = Path.GetDirectoryName(root);
             var config = typeof(PhoneSession).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "Configuration").Value;
+            return Path.Combine(root, project, "bin", config, "net10.0", assembly + ".dll");
+        }
+
+        public PhoneSession(string appProject, string app, string storage = null, params (string Name, string Value)[] env)
+        {
             Storage = storage ?? Directory.CreateTempSubdirectory("phone").FullName;
             var info = new ProcessStartInfo("dotnet")
             {
@@ -32,8 +38,8 @@ namespace Melleto.Tests
                 StandardInputEncoding = new UTF8Encoding(false),
                 UseShellExecute = false,
             };
-            info.ArgumentList.Add(Path.Combine(root, "stubs", "Phone", "bin", config, "net10.0", "Phone.dll"));
-            info.ArgumentList.Add(Path.Combine(root, appProject, "bin", config, "net10.0", app + ".dll"));
+            info.ArgumentList.Add(Built("stubs/Phone", "Phone"));
+            info.ArgumentList.Add(Built(appProject, app));
             info.Environment["XDG_DATA_HOME"] = Storage;
             foreach (var (name, value) in env) info.Environment[name] = value;
             process = Process.Start(info);

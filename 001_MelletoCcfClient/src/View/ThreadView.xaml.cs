@@ -67,6 +67,7 @@ namespace Melleto.CcfClient.View
       if (NavigationContext.QueryString.Keys.Contains("id"))
       {
         vm.Id = int.Parse(NavigationContext.QueryString["id"]);
+        vm.Pid = 0;
       }
 
       if (NavigationContext.QueryString.Keys.Contains("pid"))
@@ -119,7 +120,7 @@ namespace Melleto.CcfClient.View
     {
       App.ReplyPostHtml = vm.Message;
       // Author and subject are joined into the query string unescaped.
-      Messenger.Default.Send("NewReply.xaml?id=" + vm.Id + "&author=" + vm.Author + "&subject=" + vm.Name, "NavigationRequest");
+      Messenger.Default.Send("NewReply.xaml?id=" + vm.Id + "&type=" + vm.Type + "&author=" + vm.Author + "&subject=" + vm.Name, "NavigationRequest");
     }
 
     private void lastestMenu_Click(object sender, EventArgs e)
