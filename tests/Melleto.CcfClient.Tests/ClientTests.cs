@@ -76,6 +76,8 @@ namespace Melleto.CcfClient.Tests
                 var s = p.Send("tap 生活");
                 Assert.Contains("pivot: 技术 | <生活>\n      生活\n        [灌水乐园]\n        [二手市场]", s);
                 Assert.Contains("page: /View/ForumView.xaml?id=11&type=1", p.Send("tap 灌水乐园"));
+                foreach (var cache in new[] { "ImageCache", "SmiliesCache" })
+                    Assert.Single(System.IO.Directory.GetDirectories(p.Storage, cache, System.IO.SearchOption.AllDirectories));
             }
         }
 
