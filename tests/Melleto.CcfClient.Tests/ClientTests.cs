@@ -87,6 +87,8 @@ namespace Melleto.CcfClient.Tests
             using (var f = new Forum())
             using (var p = f.Client())
             {
+                p.Send("tap C/C++");
+                p.Send("back");
                 p.Send("tap 用户登录");
                 Assert.Contains("toast: 请输入用户名", p.Send("tap 登录"));
                 p.Send("type txtUsername melleto");
@@ -100,6 +102,13 @@ namespace Melleto.CcfClient.Tests
                 Assert.Contains("[C/C++]", s);
                 Assert.Contains("appbar: [控制面板]  [收藏]  [聊天]  [设置]", s);
                 Assert.Contains("menu: [刷新]  [最新]  [搜索]  [关于]", s);
+                // The first main page, loaded more than once before the login, now has only the control panel behind button 0.
+                p.Send("back");
+                s = p.Send("back");
+                Assert.Contains("page: /View/MainPage.xaml\n", s);
+                s = p.Send("tap 控制面板");
+                Assert.Contains("toast: 敬请期待……", s);
+                Assert.Contains("page: /View/MainPage.xaml\n", s);
             }
         }
 

@@ -39,20 +39,20 @@ namespace Melleto.CcfClient.View
             ((ApplicationBarIconButton)ApplicationBar.Buttons[2]).IsEnabled = isLogin;
             ((ApplicationBarMenuItem)ApplicationBar.MenuItems[1]).IsEnabled = isLogin;
             ((ApplicationBarMenuItem)ApplicationBar.MenuItems[2]).IsEnabled = isLogin;
-            // Button 0 is reused for two roles, so the old handler is removed before the new one
-            // is added; without the removal, repeated calls would stack handlers and one tap could
-            // fire both actions.
+            // Button 0 is reused for two roles, and this runs after every page load, so both
+            // handlers are removed before the one for this state is added; otherwise repeated calls
+            // would stack handlers and one tap could fire both actions.
             ApplicationBarIconButton loginButton = ApplicationBar.Buttons[0] as ApplicationBarIconButton;
+            loginButton.Click -= appbarLoginBtn_Click;
+            loginButton.Click -= appbarMemcpBtn_Click;
             if(isLogin)
             {
                 loginButton.Text = "控制面板";
-                loginButton.Click -= appbarLoginBtn_Click;
                 loginButton.Click += appbarMemcpBtn_Click;
             }
             else
             {
                 loginButton.Text = "用户登录";
-                loginButton.Click -= appbarMemcpBtn_Click;
                 loginButton.Click += appbarLoginBtn_Click;
             }
         }
