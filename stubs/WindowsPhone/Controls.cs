@@ -37,10 +37,6 @@ namespace System.Windows.Controls
         public Thickness Padding { get; set; }
         public double FontSize { get; set; }
         public FontFamily FontFamily { get; set; }
-        public FontStyle FontStyle { get; set; }
-        public FontWeight FontWeight { get; set; }
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
         private bool isEnabled = true;
         public bool IsEnabled { get => isEnabled; set => isEnabled = value; }
         public ControlTemplate Template
@@ -94,7 +90,6 @@ namespace System.Windows.Controls
     {
         public string GroupName { get; set; }
     }
-    public class CheckBox : ToggleButton { }
 
     [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
@@ -104,9 +99,7 @@ namespace System.Windows.Controls
         public TextWrapping TextWrapping { get; set; }
         public TextAlignment TextAlignment { get; set; }
         public double FontSize { get; set; }
-        public FontFamily FontFamily { get; set; }
         public FontStyle FontStyle { get; set; }
-        public FontWeight FontWeight { get; set; }
         public Brush Foreground { get; set; }
     }
 
@@ -116,9 +109,7 @@ namespace System.Windows.Controls
         public string Text { get => text; set { text = value ?? string.Empty; TargetChanged("Text"); } }
         public TextWrapping TextWrapping { get; set; }
         public bool AcceptsReturn { get; set; }
-        public InputScope InputScope { get; set; }
     }
-    public class InputScope { }
 
     public class PasswordBox : Control
     {
@@ -171,7 +162,6 @@ namespace System.Windows.Controls
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
         public Thickness BorderThickness { get; set; }
-        public Thickness Padding { get; set; }
         internal override IEnumerable<DependencyObject> LogicalChildren() { if (child != null) yield return child; }
     }
 
@@ -248,7 +238,6 @@ namespace System.Windows.Controls
     }
 
     public class ListBox : Selector { }
-    public class ListBoxItem : ContentControl { }
 
     public class RichTextBox : Control
     {
@@ -340,10 +329,8 @@ namespace System.Windows.Documents
 {
     public abstract class TextElement : DependencyObject
     {
-        public double FontSize { get; set; }
         public FontStyle FontStyle { get; set; }
         public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
         public Brush Foreground { get; set; }
     }
     public abstract class Block : TextElement { }
@@ -368,9 +355,6 @@ namespace System.Windows.Documents
         public ChildCollection<Inline> Inlines { get; }
         internal override IEnumerable<DependencyObject> LogicalChildren() => Inlines;
     }
-    public class Bold : Span { public Bold() { FontWeight = FontWeights.Bold; } }
-    public class Italic : Span { public Italic() { FontStyle = FontStyles.Italic; } }
-    public class Underline : Span { }
 
     /// <summary>Tapped, it raises Click and navigates the page's frame to NavigateUri.</summary>
     public class Hyperlink : Span
@@ -412,7 +396,6 @@ namespace System.Windows.Media
     public static class Colors
     {
         public static Color Black => Color.FromArgb(255, 0, 0, 0);
-        public static Color White => Color.FromArgb(255, 255, 255, 255);
         public static Color Transparent => Color.FromArgb(0, 255, 255, 255);
     }
     public class Brush : DependencyObject { }

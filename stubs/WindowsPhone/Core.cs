@@ -311,15 +311,12 @@ namespace System.Windows
         {
             foreach (var (key, color) in new[] {
                 ("PhoneForegroundBrush", "#FFFFFFFF"), ("PhoneBackgroundBrush", "#FF000000"), ("PhoneAccentBrush", "#FF1BA1E2"),
-                ("PhoneSubtleBrush", "#99FFFFFF"), ("PhoneContrastBackgroundBrush", "#FFFFFFFF"), ("PhoneChromeBrush", "#FF1F1F1F"),
-                ("PhoneBorderBrush", "#BFFFFFFF"), ("PhoneDisabledBrush", "#66FFFFFF") })
+                ("PhoneSubtleBrush", "#99FFFFFF") })
                 r.Add(key, new Media.SolidColorBrush(Media.Color.Parse(color)));
             r.Add("PhoneFontFamilyNormal", new Media.FontFamily("Segoe WP"));
-            r.Add("PhoneFontFamilySemiLight", new Media.FontFamily("Segoe WP SemiLight"));
-            foreach (var (key, size) in new[] { ("PhoneFontSizeSmall", 18.667), ("PhoneFontSizeNormal", 20.0), ("PhoneFontSizeMedium", 22.667),
-                ("PhoneFontSizeMediumLarge", 25.333), ("PhoneFontSizeLarge", 32.0), ("PhoneFontSizeExtraLarge", 42.667) })
-                r.Add(key, size);
-            foreach (var (key, size) in new[] { ("PhoneTextNormalStyle", 20.0), ("PhoneTextTitle1Style", 72.0), ("PhoneTextTitle2Style", 48.0),
+            r.Add("PhoneFontSizeNormal", 20.0);
+            r.Add("PhoneFontSizeExtraLarge", 42.667);
+            foreach (var (key, size) in new[] { ("PhoneTextNormalStyle", 20.0), ("PhoneTextTitle1Style", 72.0),
                 ("PhoneTextLargeStyle", 32.0), ("PhoneTextSubtleStyle", 20.0), ("PhoneTextAccentStyle", 20.0) })
             {
                 var s = new Style { TargetType = typeof(Controls.TextBlock) };
@@ -367,10 +364,6 @@ namespace System.Windows.Threading
         internal void After(TimeSpan delay, Action a)
         {
             lock (gate) { timers.Add((DateTime.UtcNow + delay, a)); Monitor.PulseAll(gate); }
-        }
-        internal void Cancel(Action a)
-        {
-            lock (gate) timers.RemoveAll(t => t.Work == a);
         }
 
         /// <summary>Runs queued work and due timers until nothing is queued, pending or loading.</summary>
@@ -434,25 +427,6 @@ namespace System.Windows.Threading
         public UnhandledAppException(Exception inner) : base(inner.Message, inner) { }
     }
 
-    public class DispatcherTimer
-    {
-        private Action tick;
-        public TimeSpan Interval { get; set; }
-        public bool IsEnabled { get; private set; }
-        public event EventHandler Tick;
-        public void Start()
-        {
-            Stop();
-            IsEnabled = true;
-            tick = () => { Tick?.Invoke(this, EventArgs.Empty); if (IsEnabled) Start(); };
-            Deployment.Current.Dispatcher.After(Interval, tick);
-        }
-        public void Stop()
-        {
-            IsEnabled = false;
-            if (tick != null) Deployment.Current.Dispatcher.Cancel(tick);
-        }
-    }
 }
 
 namespace System.Windows.Resources { public class Placeholder { } }

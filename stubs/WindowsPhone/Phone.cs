@@ -44,8 +44,6 @@ namespace System.Windows.Navigation
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
         public bool Navigate(Uri source) => frame.Navigate(source);
-        public void GoBack() => frame.GoBack();
-        public bool CanGoBack => frame.CanGoBack;
         public object RemoveBackEntry() => frame.RemoveBackEntry();
     }
 }
@@ -213,7 +211,6 @@ namespace Microsoft.Phone.Shell
         public IList MenuItems { get; } = new List<object>();
         public bool IsVisible { get; set; } = true;
         public bool IsMenuEnabled { get; set; } = true;
-        public double Opacity { get; set; } = 1;
     }
 
     public class ApplicationBarMenuItem

@@ -14,7 +14,7 @@ using System.Data.Linq.Mapping;
 namespace System.IO.IsolatedStorage
 {
     /// <summary>Key/value settings of the app, saved into the app's isolated storage.</summary>
-    public class IsolatedStorageSettings : IEnumerable<KeyValuePair<string, object>>
+    public class IsolatedStorageSettings
     {
         private const string FileName = "__ApplicationSettings";
         private static IsolatedStorageSettings settings;
@@ -38,8 +38,6 @@ namespace System.IO.IsolatedStorage
             get => values[key];
             set => values[key] = value;
         }
-        public void Add(string key, object value) => values.Add(key, value);
-        public bool Contains(string key) => values.ContainsKey(key);
         public bool Remove(string key) => values.Remove(key);
         public bool TryGetValue<T>(string key, out T value)
         {
@@ -47,8 +45,6 @@ namespace System.IO.IsolatedStorage
             value = found ? (T)v : default(T);
             return found;
         }
-        public ICollection Keys => values.Keys;
-        public int Count => values.Count;
 
         public void Save()
         {
@@ -57,9 +53,6 @@ namespace System.IO.IsolatedStorage
             using (var s = store.CreateFile(FileName))
                 JsonSerializer.Serialize(s, data);
         }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => values.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }
 }
 
@@ -69,28 +62,24 @@ namespace System.Net
     {
         public static string HtmlDecode(string html) => WebUtility.HtmlDecode(html);
         public static string HtmlEncode(string html) => WebUtility.HtmlEncode(html);
-        public static string UrlEncode(string url) => WebUtility.UrlEncode(url);
-        public static string UrlDecode(string url) => WebUtility.UrlDecode(url);
     }
 }
 
 namespace System.Data.Linq.Mapping
 {
     [AttributeUsage(AttributeTargets.Class)]
-    public class TableAttribute : Attribute { public string Name { get; set; } }
+    public class TableAttribute : Attribute { }
 
     public enum AutoSync { Default, Always, Never, OnInsert, OnUpdate }
 
     [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
     public class ColumnAttribute : Attribute
     {
-        public string Name { get; set; }
         public bool IsPrimaryKey { get; set; }
         public bool IsDbGenerated { get; set; }
         public string DbType { get; set; }
         public bool CanBeNull { get; set; } = true;
         public AutoSync AutoSync { get; set; }
-        public bool IsVersion { get; set; }
     }
 }
 
