@@ -81,11 +81,7 @@ namespace System.Windows.Controls
     public class Page : UserControl { }
 
     public class Button : ButtonBase { }
-    public class HyperlinkButton : ButtonBase
-    {
-        public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
-    }
+    public class HyperlinkButton : ButtonBase { }
     public class RadioButton : ToggleButton
     {
         public string GroupName { get; set; }
@@ -255,11 +251,10 @@ namespace System.Windows.Controls.Primitives
     {
         public event RoutedEventHandler Click;
         public Input.ICommand Command { get; set; }
-        public object CommandParameter { get; set; }
         internal virtual void OnClick()
         {
             Click?.Invoke(this, new RoutedEventArgs());
-            if (Command != null && Command.CanExecute(CommandParameter)) Command.Execute(CommandParameter);
+            if (Command != null && Command.CanExecute(null)) Command.Execute(null);
         }
     }
 
@@ -356,15 +351,12 @@ namespace System.Windows.Documents
         internal override IEnumerable<DependencyObject> LogicalChildren() => Inlines;
     }
 
-    /// <summary>Tapped, it raises Click and navigates the page's frame to NavigateUri.</summary>
+    /// <summary>Tapped, it navigates the page's frame to NavigateUri.</summary>
     public class Hyperlink : Span
     {
         public Uri NavigateUri { get; set; }
-        public string TargetName { get; set; }
-        public event RoutedEventHandler Click;
         internal void OnClick()
         {
-            Click?.Invoke(this, new RoutedEventArgs());
             if (NavigateUri != null) Microsoft.Phone.Controls.PhoneApplicationFrame.Current?.Navigate(NavigateUri);
         }
     }
@@ -391,7 +383,6 @@ namespace System.Windows.Media
             var v = Convert.ToUInt32(s, 16);
             return FromArgb((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
         }
-        public override string ToString() => $"#{A:X2}{R:X2}{G:X2}{B:X2}";
     }
     public static class Colors
     {

@@ -27,7 +27,6 @@ namespace System.Windows
         internal readonly List<BindingExpression> Bindings = new List<BindingExpression>();
         internal DependencyObject LogicalParent;
 
-        public Dispatcher Dispatcher => Deployment.Current.Dispatcher;
         public void SetValue(DependencyProperty property, object value) { values[property.Name] = value; }
         public object GetValue(DependencyProperty property) => values.TryGetValue(property.Name, out var v) ? v : null;
 
@@ -112,17 +111,15 @@ namespace System.Windows
         public Visibility Visibility { get; set; }
         public double Opacity { get; set; } = 1;
         public event MouseButtonEventHandler MouseLeftButtonDown;
-        public event EventHandler<GestureEventArgs> Tap;
         public event EventHandler<GestureEventArgs> DoubleTap;
 
         /// <summary>A finger on the element: the phone raises these for a tap and a double tap.</summary>
         internal void RaiseTap()
         {
             MouseLeftButtonDown?.Invoke(this, new MouseButtonEventArgs());
-            Tap?.Invoke(this, new GestureEventArgs());
         }
         internal void RaiseDoubleTap() => DoubleTap?.Invoke(this, new GestureEventArgs());
-        internal bool HasTapHandler => MouseLeftButtonDown != null || Tap != null;
+        internal bool HasTapHandler => MouseLeftButtonDown != null;
     }
 
     public class FrameworkElement : UIElement
@@ -143,7 +140,6 @@ namespace System.Windows
         public HorizontalAlignment HorizontalAlignment { get; set; }
         public VerticalAlignment VerticalAlignment { get; set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
-        public DependencyObject Parent => LogicalParent;
 
         /// <summary>No layout runs here: a page's root reports the phone screen, anything else its set size.</summary>
         public double ActualWidth => !double.IsNaN(Width) ? Width : IsPageRoot ? 480 : 0;
@@ -193,10 +189,8 @@ namespace System.Windows
     {
         public Type TargetType { get; set; }
         public List<Setter> Setters { get; } = new List<Setter>();
-        public Style BasedOn { get; set; }
         internal void Apply(object target)
         {
-            BasedOn?.Apply(target);
             foreach (var s in Setters) XamlLoader.SetMember(target, s.Property, s.Value);
         }
     }
@@ -329,8 +323,8 @@ namespace System.Windows
 
 namespace System.Windows.Input
 {
-    public class GestureEventArgs : RoutedEventArgs { public bool Handled { get; set; } }
-    public class MouseButtonEventArgs : RoutedEventArgs { public bool Handled { get; set; } }
+    public class GestureEventArgs : RoutedEventArgs { }
+    public class MouseButtonEventArgs : RoutedEventArgs { }
     public delegate void MouseButtonEventHandler(object sender, MouseButtonEventArgs e);
 }
 

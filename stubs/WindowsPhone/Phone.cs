@@ -29,7 +29,6 @@ namespace System.Windows.Navigation
         public NavigationFailedEventArgs(Uri uri, Exception e) { Uri = uri; Exception = e; }
         public Uri Uri { get; }
         public Exception Exception { get; }
-        public bool Handled { get; set; }
     }
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
@@ -179,7 +178,7 @@ namespace Microsoft.Phone.Controls
         }
     }
 
-    public class WrapPanel : Panel { public Orientation Orientation { get; set; } }
+    public class WrapPanel : Panel { }
 
     /// <summary>While one of these runs, the phone counts the app as loading.</summary>
     public class PerformanceProgressBar : Control
@@ -269,23 +268,16 @@ namespace Coding4Fun.Phone.Controls
     /// <summary>Shows its message until MillisecondsUntilHidden have passed, then raises Completed.</summary>
     public class ToastPrompt : Control
     {
-        public static readonly List<ToastPrompt> Showing = new List<ToastPrompt>();
         public static readonly List<string> Shown = new List<string>();
         public string Message { get; set; }
-        public string Title { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public int MillisecondsUntilHidden { get; set; }
         public event EventHandler Completed;
 
         public void Show()
         {
-            Showing.Add(this);
             Shown.Add(Message);
-            Deployment.Current.Dispatcher.After(TimeSpan.FromMilliseconds(MillisecondsUntilHidden), () =>
-            {
-                Showing.Remove(this);
-                Completed?.Invoke(this, EventArgs.Empty);
-            });
+            Deployment.Current.Dispatcher.After(TimeSpan.FromMilliseconds(MillisecondsUntilHidden), () => Completed?.Invoke(this, EventArgs.Empty));
         }
     }
 
