@@ -231,6 +231,8 @@ namespace Melleto.CcfClient.Tests
                 Assert.Contains("toast: 主题发表成功", s);
                 Assert.Contains("  新人报到\n  - melleto\n    大家好，请多关照 <b>谢谢</b>", s);
                 Assert.Contains("- [新人报到]", p.Send("back"));
+                // A thread opened by id after one opened by post id is that thread.
+                Assert.Contains("  周末去哪儿玩\n  - 老王\n    去爬山吧。", p.Send("tap 周末去哪儿玩"));
             }
         }
 
