@@ -229,7 +229,6 @@ namespace System.Windows
 
         public void Add(object key, object value) => items[key] = value;
         public bool Contains(object key) => items.ContainsKey(key) || MergedDictionaries.Any(d => d.Contains(key));
-        public int Count => items.Count;
         public IEnumerator GetEnumerator() => items.Select(p => new DictionaryEntry(p.Key, p.Value)).ToList().GetEnumerator();
     }
 
@@ -281,7 +280,7 @@ namespace System.Windows
             var cut = path.IndexOf(";component/", StringComparison.Ordinal);
             var asmName = path.Substring(0, cut);
             var asm = AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == asmName);
-            XamlLoader.LoadComponent(component, XamlLoader.ReadResource(asm, path.Substring(cut + 11)), asm);
+            XamlLoader.LoadComponent(component, XamlLoader.ReadResource(asm, path.Substring(cut + 11)));
         }
 
         internal bool RaiseUnhandled(Exception e)
@@ -353,7 +352,6 @@ namespace System.Windows.Threading
             lock (gate) { queue.Enqueue(a); Monitor.PulseAll(gate); }
         }
         public void BeginInvoke(Delegate d, params object[] args) => BeginInvoke(() => d.DynamicInvoke(args));
-        public bool CheckAccess() => true;
 
         internal void After(TimeSpan delay, Action a)
         {

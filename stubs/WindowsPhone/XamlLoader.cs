@@ -46,7 +46,7 @@ namespace System.Windows
             return cls == null ? null : asm.GetType(cls, true);
         }
 
-        internal static void LoadComponent(object component, XElement root, Assembly asm)
+        internal static void LoadComponent(object component, XElement root)
         {
             var scope = new Scope { Component = component };
             Build(root, scope, component);
