@@ -102,6 +102,8 @@ namespace Melleto.CcfClient
              
             if (Regex.IsMatch(e.Uri.ToString(), @"http(s)?://([\w-]+\.)+[\w-]+(/[\w- ./?%&=]*)?"))
             {
+                // 网页链接由论坛页面或浏览器打开，导航失败已处理
+                e.Handled = true;
                 if (e.Uri.Host == "bbs.et8.net")
                 {
                     int t = 0;

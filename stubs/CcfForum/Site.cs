@@ -154,7 +154,7 @@ namespace CcfForum
             return r;
         }
 
-        /// <summary>A new thread (forum id and subject) or a reply (thread id); the text comes HTML-encoded.</summary>
+        /// <summary>A new thread (forum id and subject) or a reply (thread id); the text comes as typed and is HTML-encoded here.</summary>
         private Response NewPost(string board, User user, int forumId, int threadId, string subject, string message)
         {
             if (user == null) return Error("对不起，您没有权限访问此页面。");
@@ -163,7 +163,7 @@ namespace CcfForum
             {
                 if (!data.Forums.Any(f => f.Id == forumId && f.Board == board)) return Error("无效的论坛。");
                 if (subject.Trim().Length == 0) return Error("请输入主题。");
-                thread = new Thread { Id = data.Threads.Max(t => t.Id) + 1, Forum = forumId, Title = subject };
+                thread = new Thread { Id = data.Threads.Max(t => t.Id) + 1, Forum = forumId, Title = WebUtility.HtmlEncode(subject) };
             }
             else
             {
@@ -172,7 +172,7 @@ namespace CcfForum
             }
             if (message.Trim().Length < 5) return Error("您输入的信息太短，至少需要 5 个字符。");
             if (subject != null) data.Threads.Add(thread);
-            var post = new Post { Id = data.Posts.Max(x => x.Id) + 1, Thread = thread.Id, Author = user.Name, Date = DateTime.Now, Html = message.Replace("\n", "<br />") };
+            var post = new Post { Id = data.Posts.Max(x => x.Id) + 1, Thread = thread.Id, Author = user.Name, Date = DateTime.Now, Html = WebUtility.HtmlEncode(message).Replace("\n", "<br />") };
             data.Posts.Add(post);
             return Redirect("showthread.php?p=" + post.Id + "#post" + post.Id);
         }
@@ -180,7 +180,7 @@ namespace CcfForum
         private Response Search(string board, User user, string query)
         {
             if (user == null) return Error("对不起，您没有权限访问此页面。");
-            var keyword = WebUtility.HtmlDecode(query).Trim();
+            var keyword = query.Trim();
             if (keyword.Length == 0) return Error("请输入要搜索的关键字。");
             var found = data.Threads.Where(t => ForumOf(t).Board == board && WebUtility.HtmlDecode(t.Title).IndexOf(keyword, StringComparison.OrdinalIgnoreCase) >= 0).Select(t => t.Id).ToList();
             if (found.Count == 0) return Error("对不起，没有找到匹配的结果。请尝试其他关键词。");

@@ -29,6 +29,7 @@ namespace System.Windows.Navigation
         public NavigationFailedEventArgs(Uri uri, Exception e) { Uri = uri; Exception = e; }
         public Uri Uri { get; }
         public Exception Exception { get; }
+        public bool Handled { get; set; }
     }
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
@@ -110,6 +111,8 @@ namespace Microsoft.Phone.Controls
             {
                 var args = new NavigationFailedEventArgs(uri, new InvalidOperationException("No XAML was found at the location '" + uri + "'."));
                 NavigationFailed?.Invoke(this, args);
+                // As on the phone, a failure that no handler marks handled is thrown to the app.
+                if (!args.Handled) throw args.Exception;
                 return;
             }
             var text = uri.OriginalString;

@@ -110,6 +110,18 @@ namespace Melleto.CcfClient.Tests
                 Assert.Contains("toast: 敬请期待……", s);
                 Assert.Contains("page: /View/MainPage.xaml\n", s);
             }
+            // A post to a forum that no longer answers shows the error, and the app goes on.
+            var gone = new Forum();
+            using (var p = gone.Client())
+            {
+                p.Send("tap 用户登录");
+                p.Send("type txtUsername melleto");
+                p.Send("type txtPassword ccf2026");
+                gone.Dispose();
+                var s = p.Send("tap 登录");
+                Assert.Contains("toast: 出现错误：", s);
+                Assert.DoesNotContain("progress bar", s);
+            }
         }
 
         [Fact]
@@ -127,6 +139,12 @@ namespace Melleto.CcfClient.Tests
                 Assert.Contains("toast: 用户名与密码错误", first.Send("tap 登录"));
                 using (var again = f.Client(first.Storage))
                     Assert.Contains("appbar: [用户登录]  [收藏](off)", again.Screen);
+                // A password with form characters logs in, and again on the next start.
+                first.Send("type txtUsername 小明");
+                first.Send("type txtPassword c++&java");
+                Assert.Contains("toast: 登录成功，返回首页", first.Send("tap 登录"));
+                using (var again = f.Client(first.Storage))
+                    Assert.Contains("appbar: [控制面板]  [收藏]", again.Screen);
             }
         }
 
@@ -154,7 +172,7 @@ namespace Melleto.CcfClient.Tests
                 Assert.DoesNotContain("[Visual Studio]", p.Send("tap 子版块"));
                 Assert.Contains("[Visual Studio]", p.Send("tap 子版块"));
                 s = p.Send("tap Visual Studio");
-                Assert.Contains("page: /View/ForumView.xaml?id=4&type=0&name=Visual Studio", s);
+                Assert.Contains("page: /View/ForumView.xaml?id=4&type=0&name=Visual%20Studio", s);
                 Assert.Contains("- [VS 调试技巧]", s);
             }
         }
@@ -223,14 +241,14 @@ namespace Melleto.CcfClient.Tests
                 p.Send("tap 灌水乐园");
                 p.Send("tap 发表主题");
                 Assert.Contains("toast: 请输入主题和内容", p.Send("tap 发表"));
-                p.Send("type txtSubject 新人报到");
+                p.Send("type txtSubject 新人报到 & 问好");
                 p.Send("type txtMessage 短");
                 Assert.Contains("toast: 主题发表失败，内容过短", p.Send("tap 发表"));
-                p.Send("type txtMessage 大家好，请多关照 <b>谢谢</b>");
+                p.Send("type txtMessage 大家好，请多关照 <b>谢谢</b> 1+1=2");
                 var s = p.Send("tap 发表");
                 Assert.Contains("toast: 主题发表成功", s);
-                Assert.Contains("  新人报到\n  - melleto\n    大家好，请多关照 <b>谢谢</b>", s);
-                Assert.Contains("- [新人报到]", p.Send("back"));
+                Assert.Contains("  新人报到 & 问好\n  - melleto\n    大家好，请多关照 <b>谢谢</b> 1+1=2", s);
+                Assert.Contains("- [新人报到 & 问好]", p.Send("back"));
                 // A thread opened by id after one opened by post id is that thread.
                 Assert.Contains("  周末去哪儿玩\n  - 老王\n    去爬山吧。", p.Send("tap 周末去哪儿玩"));
             }
@@ -249,10 +267,10 @@ namespace Melleto.CcfClient.Tests
                 var s = p.Send("tap 回复");
                 Assert.Contains("  回复\n  周末去哪儿玩\n  去爬山吧。\n  老王\n  textbox txtMessage:", s);
                 Assert.Contains("toast: 请输入回复内容", p.Send("tap 回复"));
-                p.Send("type txtMessage 我也想去爬山");
+                p.Send("type txtMessage 我也想去爬山 & 野餐 +1");
                 s = p.Send("tap 回复");
                 Assert.Contains("toast: 回复发表成功", s);
-                Assert.Contains("周末去哪儿玩\n  - 老王\n    去爬山吧。\n  - melleto\n    我也想去爬山", s);
+                Assert.Contains("周末去哪儿玩\n  - 老王\n    去爬山吧。\n  - melleto\n    我也想去爬山 & 野餐 +1", s);
                 Assert.Contains("page: /View/ForumView.xaml", p.Send("back"));
             }
         }
@@ -291,6 +309,12 @@ namespace Melleto.CcfClient.Tests
                 s = p.Send("tap 下一页");
                 Assert.Contains("- [Eclipse 插件推荐]", s);
                 Assert.Contains("page: /View/ThreadView.xaml?id=7", p.Send("tap Eclipse 插件推荐"));
+                // A keyword with form characters is searched as typed.
+                f.Post("bbs", "newthread.php", "do=postthread&f=2&subject=Tom%20%26%20Jerry&message=%E7%8C%AB%E5%92%8C%E8%80%81%E9%BC%A0%E7%9A%84%E6%95%85%E4%BA%8B");
+                p.Send("back");
+                p.Send("back");
+                p.Send("type txtKeyword Tom & Jerry");
+                Assert.Contains("搜索结果：Tom & Jerry\n  - [Tom & Jerry]", p.Send("tap 搜索"));
             }
         }
 

@@ -56,8 +56,8 @@ namespace Melleto.CcfClient.Common
         private void CheckLoginInfo(Action action = null)
         {
             string postData = string.Concat("do=login",
-                        "&vb_login_username=", _ccfUsername,
-                        "&vb_login_password=", _ccfPassword,
+                        "&vb_login_username=", HttpUtility.UrlEncode(_ccfUsername),
+                        "&vb_login_password=", HttpUtility.UrlEncode(_ccfPassword),
                         "&cookieuser=1");
             this.PostHttpDataAction("bbs/login.php?do=login", postData,
                 (t, v) =>
@@ -302,21 +302,32 @@ namespace Melleto.CcfClient.Common
                         {
                             var html = string.Empty;
                             var http = string.Empty;
-                            using (var response = (HttpWebResponse)request.EndGetResponse(a))
+                            try
                             {
-                                http = response.Headers["Location"];
-                                if (string.IsNullOrEmpty(http))
+                                using (var response = (HttpWebResponse)request.EndGetResponse(a))
                                 {
-                                    using (var reader = new StreamReader(response.GetResponseStream()))
+                                    http = response.Headers["Location"];
+                                    if (string.IsNullOrEmpty(http))
                                     {
-                                        html = reader.ReadToEnd();
+                                        using (var reader = new StreamReader(response.GetResponseStream()))
+                                        {
+                                            html = reader.ReadToEnd();
+                                        }
                                     }
-                                }
 
+                                    Deployment.Current.Dispatcher.BeginInvoke(() =>
+                                    {
+                                        ((App)App.Current).HideProgressBar();
+                                        action(http, html);
+                                    });
+                                }
+                            }
+                            catch (Exception ex)
+                            {
                                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                                 {
                                     ((App)App.Current).HideProgressBar();
-                                    action(http, html);
+                                    AlertHelper.Alert("出现错误：" + ex.Message, 2000);
                                 });
                             }
                         }, null);

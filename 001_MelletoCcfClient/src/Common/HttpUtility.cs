@@ -3,7 +3,7 @@ using System;
 namespace Melleto.CcfClient.Common
 {
     /// <summary>
-    /// Html 编码与解码
+    /// Html 解码与表单编码
     /// </summary>
     public static class HttpUtility
     {
@@ -13,12 +13,12 @@ namespace Melleto.CcfClient.Common
         }
 
         /// <summary>
-        /// Encodes text for a field of a posted form: markup characters become HTML entities, and the
-        /// result is escaped so that '&amp;' and '=' do not split the form body.
+        /// Encodes text as it is typed for a field of a posted form or a value of a navigation query,
+        /// so that '&amp;', '=', '+', '%' and '#' stay part of the value.
         /// </summary>
-        public static string HtmlEncode(string text)
+        public static string UrlEncode(string text)
         {
-            return Uri.EscapeDataString(System.Net.HttpUtility.HtmlEncode(text));
+            return Uri.EscapeDataString(text);
         }
     }
 }

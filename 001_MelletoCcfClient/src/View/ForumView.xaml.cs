@@ -111,9 +111,8 @@ namespace Melleto.CcfClient.View
     private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
     {
       ForumModel model = (ForumModel)((HyperlinkButton)sender).DataContext;
-      // The board name is passed in the query string unescaped, so characters such as '&' split
-      // it.
-      Messenger.Default.Send("ForumView.xaml?id=" + model.Id + "&type=" + model.Type + "&name=" + model.Name, "NavigationRequest");
+      // The board name is escaped in the query string, so characters such as '&' do not split it.
+      Messenger.Default.Send("ForumView.xaml?id=" + model.Id + "&type=" + model.Type + "&name=" + HttpUtility.UrlEncode(model.Name), "NavigationRequest");
     }
 
     private void ThreadHyperlinkButton_Click(object sender, RoutedEventArgs e)

@@ -82,9 +82,9 @@ namespace Melleto.CcfClient.View
         private void HyperlinkButton_Click(object sender, RoutedEventArgs e)
         {
             var fm = (ForumModel)((HyperlinkButton)sender).DataContext;
-            // The forum name goes into the query string unescaped, so a name holding "&" or "="
-            // would split into extra parameters.
-            Messenger.Default.Send<string>("ForumView.xaml?id=" + fm.Id + "&type=" + fm.Type + "&name=" + fm.Name, "NavigationRequest");
+            // The forum name is escaped in the query string, so a name holding "&" or "=" does not
+            // split into extra parameters.
+            Messenger.Default.Send<string>("ForumView.xaml?id=" + fm.Id + "&type=" + fm.Type + "&name=" + HttpUtility.UrlEncode(fm.Name), "NavigationRequest");
 
         }
 

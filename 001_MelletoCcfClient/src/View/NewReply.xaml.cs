@@ -70,9 +70,9 @@ namespace Melleto.CcfClient.View
                 AlertHelper.Alert("请输入回复内容");
                 return;
             }
-            // The message is HTML-encoded before posting; quick-reply mode is sent with wysiwyg
+            // The message is form-encoded before posting; quick-reply mode is sent with wysiwyg
             // set to 0.
-            CcfInstance.Instance.PostHttpData(type, "newreply.php", "do=postreply&fromquickreply=1&t=" + thread + "&wysiwyg=0&message=" + HttpUtility.HtmlEncode(message)
+            CcfInstance.Instance.PostHttpData(type, "newreply.php", "do=postreply&fromquickreply=1&t=" + thread + "&wysiwyg=0&message=" + HttpUtility.UrlEncode(message)
                 , (v, s) =>
                 {
                     if (!string.IsNullOrEmpty(v))
@@ -84,7 +84,7 @@ namespace Melleto.CcfClient.View
                         {
                             // replay=true is added to the navigation query, along with the subject
                             // text shown on this page.
-                            Messenger.Default.Send("ThreadView.xaml?type=" +type+"&name=" + this.reSubject.Text + "&pid=" + id + "&replay=true", "NavigationRequest");
+                            Messenger.Default.Send("ThreadView.xaml?type=" +type+"&name=" + HttpUtility.UrlEncode(this.reSubject.Text) + "&pid=" + id + "&replay=true", "NavigationRequest");
                         });
                     }
                     else

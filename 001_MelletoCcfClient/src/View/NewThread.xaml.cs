@@ -56,7 +56,7 @@ namespace Melleto.CcfClient.View
                 AlertHelper.Alert("请输入主题和内容");
                 return;
             }
-            CcfInstance.Instance.PostHttpData(type, "newthread.php", "do=postthread&f=" + forum + "&subject=" + HttpUtility.HtmlEncode(subject) + "&message=" + HttpUtility.HtmlEncode(message)
+            CcfInstance.Instance.PostHttpData(type, "newthread.php", "do=postthread&f=" + forum + "&subject=" + HttpUtility.UrlEncode(subject) + "&message=" + HttpUtility.UrlEncode(message)
                 , (v, s) =>
                 {
                     if (!string.IsNullOrEmpty(v))
@@ -67,7 +67,7 @@ namespace Melleto.CcfClient.View
                         int id = Int32.Parse(Regex.Replace(v, ".*?p=(\\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
                         AlertHelper.Alert("主题发表成功", 1500, () =>
                         {
-                            Messenger.Default.Send("ThreadView.xaml?type="+type+"&name=" + subject + "&pid=" + id, "NavigationRequest");
+                            Messenger.Default.Send("ThreadView.xaml?type="+type+"&name=" + HttpUtility.UrlEncode(subject) + "&pid=" + id, "NavigationRequest");
                         });
                     }
                     else

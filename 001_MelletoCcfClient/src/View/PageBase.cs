@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Windows.Navigation;
 
 using GalaSoft.MvvmLight.Messaging;
 using HtmlAgilityPack;
@@ -11,17 +12,29 @@ using Melleto.CcfClient.Common;
 namespace Melleto.CcfClient.View
 {
     /// <summary>
-    /// Base for every page: each instance subscribes to the shared "NavigationRequest" and
-    /// "IsLogin" messages, so any page alive at send time reacts.
+    /// Base for every page: each instance subscribes to the shared "IsLogin" message, so any page
+    /// alive at send time reacts. "NavigationRequest" is carried out by one page only, the one
+    /// shown last, also for the pages that are not a PageBase.
     /// </summary>
     public class PageBase : PhoneApplicationPage
     {
+        private static PageBase navigator;
+
         public PageBase()
         {
-            // The message payload is a page name plus query string relative to /View/, e.g.
-            // "ThreadView.xaml?id=5&type=1".
-            Messenger.Default.Register<string>(this, "NavigationRequest", s => NavigationService.Navigate(new Uri("/View/" + s, UriKind.Relative)));
             Messenger.Default.Register<bool>(this, "IsLogin", IsLogin);
+        }
+
+        protected override void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+            // The message payload is a page name plus query string relative to /View/, e.g.
+            // "ThreadView.xaml?id=5&type=1". The page shown before unregisters, so one request
+            // navigates once however many pages are alive.
+            if (navigator != null)
+                Messenger.Default.Unregister<string>(navigator, "NavigationRequest");
+            navigator = this;
+            Messenger.Default.Register<string>(this, "NavigationRequest", s => NavigationService.Navigate(new Uri("/View/" + s, UriKind.Relative)));
         }
 
         /// <summary>
@@ -48,9 +61,9 @@ namespace Melleto.CcfClient.View
             {
                 if (!string.IsNullOrEmpty(v))
                 {
-                    // Keeps only the digits after "searchid=", e.g. "...search.php?searchid=123"
-                    // gives "123"; any text after the digits is kept too.
-                    string id = Regex.Replace(v, @".*?searchid=(\d+)", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                    // Keeps only the digits after "searchid=", e.g. "...search.php?searchid=123&pp=25"
+                    // gives "123".
+                    string id = Regex.Replace(v, @".*?searchid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                     Messenger.Default.Send<string>("SearchView.xaml?id=" + id + "&type=" + type, "NavigationRequest");
                 }
                 else

@@ -51,12 +51,12 @@ namespace Melleto.CcfClient.View
             }
 
             CcfInstance.Instance.PostHttpData(type, "search.php?do=process",
-                "do=process&titleonly=1&showposts=0&quicksearch=1&s=&query=" + HttpUtility.HtmlEncode(s),
+                "do=process&titleonly=1&showposts=0&quicksearch=1&s=&query=" + HttpUtility.UrlEncode(s),
                 (v, ss) =>
                     {
                         if (!string.IsNullOrEmpty(v))
                         {
-                            var sid = Regex.Replace(v, @".*?searchid=(\d+)", "$1",
+                            var sid = Regex.Replace(v, @".*?searchid=(\d+).*", "$1",
                                                         RegexOptions.IgnoreCase | RegexOptions.Singleline);
                             Messenger.Default.Send<string>("SearchView.xaml?id=" + sid + "&type=" + type, "NavigationRequest");
                         }

@@ -119,8 +119,8 @@ namespace Melleto.CcfClient.View
     private void appbarReplyBtn_Click(object sender, EventArgs e)
     {
       App.ReplyPostHtml = vm.Message;
-      // Author and subject are joined into the query string unescaped.
-      Messenger.Default.Send("NewReply.xaml?id=" + vm.Id + "&type=" + vm.Type + "&author=" + vm.Author + "&subject=" + vm.Name, "NavigationRequest");
+      // Author and subject are escaped in the query string.
+      Messenger.Default.Send("NewReply.xaml?id=" + vm.Id + "&type=" + vm.Type + "&author=" + HttpUtility.UrlEncode(vm.Author) + "&subject=" + HttpUtility.UrlEncode(vm.Name), "NavigationRequest");
     }
 
     private void lastestMenu_Click(object sender, EventArgs e)

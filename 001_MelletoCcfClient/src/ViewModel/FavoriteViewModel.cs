@@ -50,8 +50,11 @@ namespace Melleto.CcfClient.ViewModel
                 // The list is emptied before the request, so it stays empty until the response is
                 // parsed.
                 ThreadList.Clear();
+                var page = _curPage;
                 CcfInstance.Instance.GetHttpHtml(Type, "subscription.php?do=viewsubscription&daysprune=-1&folderid=all&page=" + _curPage, (v, s) =>
                 {
+                    // A reply for a page left before it came is dropped, so two pages never mix.
+                    if (page != _curPage) return;
                     var doc = new HtmlDocument();
                     doc.LoadHtml(s);
                     // Only divs whose class is one of the five thread row classes count as thread

@@ -113,8 +113,11 @@ namespace Melleto.CcfClient.ViewModel
                 this.ChildForum.Clear();
                 // The lists are cleared before the request, so they stay empty until the response
                 // arrives and the callback fills them.
+                var page = this._curPage;
                 CcfInstance.Instance.GetHttpHtml(this.Type, "forumdisplay.php?f=" + this.Id + "&order=desc&page=" + this._curPage+RandomUrl, (v, s) =>
                 {
+                    // A reply for a page left before it came is dropped, so two pages never mix.
+                    if (page != this._curPage) return;
                     HtmlDocument hd = new HtmlDocument();
                     hd.LoadHtml(s);
                     var threadNodes = hd.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&

@@ -105,8 +105,11 @@ namespace Melleto.CcfClient.ViewModel
         // The old results are cleared at once, so the list stays empty until the request answers.
         ThreadList.Clear();
         // Results are fetched 30 per page.
+        var page = _curPage;
         CcfInstance.Instance.GetHttpHtml(Type, "search.php?searchid=" + Id + "&pp=30&page=" + _curPage, (v, s) =>
         {
+          // A reply for a page left before it came is dropped, so two pages never mix.
+          if (page != _curPage) return;
 
 
           HtmlDocument doc = new HtmlDocument();

@@ -102,8 +102,11 @@ namespace Melleto.CcfClient.ViewModel
 
                 // RandomUrl is appended so a refresh is not served from cache; it is reset after
                 // each load.
+                var page = _curPage;
                 CcfInstance.Instance.GetHttpHtml(Type, "showthread.php?" + url + "&page=" + _curPage + RandomUrl, (v, s) =>
                 {
+                    // A reply for a page left before it came is dropped, so two pages never mix.
+                    if (page != _curPage) return;
                     HtmlDocument doc = new HtmlDocument();
                     doc.LoadHtml(s);
 
@@ -112,7 +115,7 @@ namespace Melleto.CcfClient.ViewModel
                     if (titleHtmlNode != null)
                     {                        
                         // The title is the titlebg div's second child, with a leading '>' removed.
-                        Name = titleHtmlNode.ChildNodes[1].InnerText.Trim().TrimStart('>');
+                        Name = HttpUtility.HtmlDecode(titleHtmlNode.ChildNodes[1].InnerText.Trim().TrimStart('>'));
                     }
                     
 
