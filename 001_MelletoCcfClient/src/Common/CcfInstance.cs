@@ -60,14 +60,14 @@ namespace Melleto.CcfClient.Common
                         "&vb_login_password=", HttpUtility.UrlEncode(_ccfPassword),
                         "&cookieuser=1");
             this.PostHttpDataAction("bbs/login.php?do=login", postData,
-                (t, v) =>
+                (bbsLocation, bbsHtml) =>
                 {
-                    if (v.Contains("如果您的浏览器不支持自动跳转请点击这里"))
+                    if (bbsHtml.Contains("如果您的浏览器不支持自动跳转请点击这里"))
                     {
                         PostHttpDataAction("live/login.php?do=login", postData,
-                            (ss, vv) =>
+                            (liveLocation, liveHtml) =>
                             {
-                                IsLogin = vv.Contains("如果您的浏览器不支持自动跳转请点击这里");
+                                IsLogin = liveHtml.Contains("如果您的浏览器不支持自动跳转请点击这里");
                                 if (action != null)
                                 {
                                     action();
@@ -93,7 +93,7 @@ namespace Melleto.CcfClient.Common
         {
             _ccfUsername = username;
             _ccfPassword = password;
-            CheckLoginInfo(() => action());
+            CheckLoginInfo(action);
         }
 
         /// <summary>
@@ -154,13 +154,13 @@ namespace Melleto.CcfClient.Common
                 request.BeginGetResponse(a =>
                 {
                     var html = string.Empty;
-                    var http = string.Empty;
+                    var location = string.Empty;
                     try
                     {
                         using (var response = (HttpWebResponse)request.EndGetResponse(a))
                         {
-                            http = response.Headers["Location"];
-                            if (string.IsNullOrEmpty(http))
+                            location = response.Headers["Location"];
+                            if (string.IsNullOrEmpty(location))
                             {
                                 using (var reader = new StreamReader(response.GetResponseStream()))
                                 {
@@ -171,7 +171,7 @@ namespace Melleto.CcfClient.Common
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                             {
                                 ((App)App.Current).HideProgressBar();
-                                action(http, html);
+                                action(location, html);
                             });
                         }
                     }
@@ -212,13 +212,13 @@ namespace Melleto.CcfClient.Common
                         using (var response = (HttpWebResponse)request.EndGetResponse(a))
                         {
                             var html = string.Empty;
-                            byte[] http = null;
+                            byte[] image = null;
                             if (response.ContentType.Contains("image"))
                             {
                                 using (var stream = response.GetResponseStream())
                                 {
-                                    http = new byte[stream.Length];
-                                    stream.Read(http, 0, http.Length);
+                                    image = new byte[stream.Length];
+                                    stream.Read(image, 0, image.Length);
                                 }
                             }
                             else
@@ -232,7 +232,7 @@ namespace Melleto.CcfClient.Common
                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                             {
                                 ((App)App.Current).HideProgressBar();
-                                action(html, http);
+                                action(html, image);
                             });
                         }
                     }
@@ -301,13 +301,13 @@ namespace Melleto.CcfClient.Common
                         request.BeginGetResponse(a =>
                         {
                             var html = string.Empty;
-                            var http = string.Empty;
+                            var location = string.Empty;
                             try
                             {
                                 using (var response = (HttpWebResponse)request.EndGetResponse(a))
                                 {
-                                    http = response.Headers["Location"];
-                                    if (string.IsNullOrEmpty(http))
+                                    location = response.Headers["Location"];
+                                    if (string.IsNullOrEmpty(location))
                                     {
                                         using (var reader = new StreamReader(response.GetResponseStream()))
                                         {
@@ -318,7 +318,7 @@ namespace Melleto.CcfClient.Common
                                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                                     {
                                         ((App)App.Current).HideProgressBar();
-                                        action(http, html);
+                                        action(location, html);
                                     });
                                 }
                             }

@@ -73,13 +73,13 @@ namespace Melleto.CcfClient.View
             // The message is form-encoded before posting; quick-reply mode is sent with wysiwyg
             // set to 0.
             CcfInstance.Instance.PostHttpData(type, "newreply.php", "do=postreply&fromquickreply=1&t=" + thread + "&wysiwyg=0&message=" + HttpUtility.UrlEncode(message)
-                , (v, s) =>
+                , (location, html) =>
                 {
-                    if (!string.IsNullOrEmpty(v))
+                    if (!string.IsNullOrEmpty(location))
                     {
                         // The new post id is taken from the digits after "p=" in the returned
                         // value; Int32.Parse throws if no "p=" is present.
-                        int id = Int32.Parse(Regex.Replace(v, ".*?p=(\\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
+                        int id = Int32.Parse(Regex.Replace(location, ".*?p=(\\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
                         AlertHelper.Alert("回复发表成功", 1500, () =>
                         {
                             // replay=true is added to the navigation query, along with the subject

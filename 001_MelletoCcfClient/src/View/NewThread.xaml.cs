@@ -57,14 +57,14 @@ namespace Melleto.CcfClient.View
                 return;
             }
             CcfInstance.Instance.PostHttpData(type, "newthread.php", "do=postthread&f=" + forum + "&subject=" + HttpUtility.UrlEncode(subject) + "&message=" + HttpUtility.UrlEncode(message)
-                , (v, s) =>
+                , (location, html) =>
                 {
-                    if (!string.IsNullOrEmpty(v))
+                    if (!string.IsNullOrEmpty(location))
                     {
                         // The post id is read as the digits after "p=" in the returned value; if
                         // there is no "p=", Replace leaves the text unchanged and Int32.Parse
                         // throws.
-                        int id = Int32.Parse(Regex.Replace(v, ".*?p=(\\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
+                        int id = Int32.Parse(Regex.Replace(location, ".*?p=(\\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
                         AlertHelper.Alert("主题发表成功", 1500, () =>
                         {
                             Messenger.Default.Send("ThreadView.xaml?type="+type+"&name=" + HttpUtility.UrlEncode(subject) + "&pid=" + id, "NavigationRequest");

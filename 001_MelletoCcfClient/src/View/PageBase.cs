@@ -57,13 +57,13 @@ namespace Melleto.CcfClient.View
                 return;
             }
 
-            CcfInstance.Instance.GetHttpHtml(type, "search.php?do=getnew", (v, s) =>
+            CcfInstance.Instance.GetHttpHtml(type, "search.php?do=getnew", (location, html) =>
             {
-                if (!string.IsNullOrEmpty(v))
+                if (!string.IsNullOrEmpty(location))
                 {
                     // Keeps only the digits after "searchid=", e.g. "...search.php?searchid=123&pp=25"
                     // gives "123".
-                    string id = Regex.Replace(v, @".*?searchid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase);
+                    string id = Regex.Replace(location, @".*?searchid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                     Messenger.Default.Send<string>("SearchView.xaml?id=" + id + "&type=" + type, "NavigationRequest");
                 }
                 else
@@ -71,7 +71,7 @@ namespace Melleto.CcfClient.View
                     // An empty first value means no search id came back, so the page body is
                     // parsed for the forum's message.
                     HtmlDocument doc = new HtmlDocument();
-                    doc.LoadHtml(s);
+                    doc.LoadHtml(html);
 
                     // The forum's message sits in a p with class "quote"; without one a generic
                     // failure text is shown.

@@ -43,32 +43,32 @@ namespace Melleto.CcfClient.View
                 AlertHelper.Alert("未登录用户没有权限");
                 return;
             }
-            string s = txtKeyword.Text;
-            if (string.IsNullOrEmpty(s))
+            string keyword = txtKeyword.Text;
+            if (string.IsNullOrEmpty(keyword))
             {
                 AlertHelper.Alert("请输入要搜索的关键字");
                 return;
             }
 
             CcfInstance.Instance.PostHttpData(type, "search.php?do=process",
-                "do=process&titleonly=1&showposts=0&quicksearch=1&s=&query=" + HttpUtility.UrlEncode(s),
-                (v, ss) =>
+                "do=process&titleonly=1&showposts=0&quicksearch=1&s=&query=" + HttpUtility.UrlEncode(keyword),
+                (location, html) =>
                     {
-                        if (!string.IsNullOrEmpty(v))
+                        if (!string.IsNullOrEmpty(location))
                         {
-                            var sid = Regex.Replace(v, @".*?searchid=(\d+).*", "$1",
+                            var sid = Regex.Replace(location, @".*?searchid=(\d+).*", "$1",
                                                         RegexOptions.IgnoreCase | RegexOptions.Singleline);
                             Messenger.Default.Send<string>("SearchView.xaml?id=" + sid + "&type=" + type, "NavigationRequest");
                         }
                         else
                         {
-                            var sw = new HtmlDocument();
-                            sw.LoadHtml(ss);
-                            var doc = (from n in sw.DocumentNode.Descendants("td")
-                                       where n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "alt1" 
-                                       select n).FirstOrDefault();
-                            if (doc != null)
-                                AlertHelper.Alert(doc.InnerText);
+                            var doc = new HtmlDocument();
+                            doc.LoadHtml(html);
+                            var errorNode = (from n in doc.DocumentNode.Descendants("td")
+                                             where n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "alt1" 
+                                             select n).FirstOrDefault();
+                            if (errorNode != null)
+                                AlertHelper.Alert(errorNode.InnerText);
                             else
                             {
                                 AlertHelper.Alert("搜索失败，未知错误");

@@ -48,12 +48,12 @@ namespace Melleto.CcfClient.ViewModel
 
       // The two board types load one after another; the second request starts only after the first
       // has answered.
-      CcfInstance.Instance.GetHttpHtml(0, "index.php" + RandomUrl, (v, t) =>
+      CcfInstance.Instance.GetHttpHtml(0, "index.php" + RandomUrl, (techLocation, techHtml) =>
       {
-        TechForumList = ParseForumList(t, 0);
-        CcfInstance.Instance.GetHttpHtml(1, "index.php" + RandomUrl, (d, s) =>
+        TechForumList = ParseForumList(techHtml, 0);
+        CcfInstance.Instance.GetHttpHtml(1, "index.php" + RandomUrl, (lifeLocation, lifeHtml) =>
         {
-          LifeForumList = ParseForumList(s, 1);
+          LifeForumList = ParseForumList(lifeHtml, 1);
           // Sign-in state is checked only after both lists are set.
           IsLogin();
         });
