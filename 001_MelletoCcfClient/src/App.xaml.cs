@@ -106,11 +106,11 @@ namespace Melleto.CcfClient
                 e.Handled = true;
                 if (e.Uri.Host == "bbs.et8.net")
                 {
-                    int t = 0;
-                    int.TryParse(Regex.Replace(e.Uri.ToString(), @".*?showthread\.php\?t=(\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline), out t);
-                    if (t > 0)
+                    int threadId = 0;
+                    int.TryParse(Regex.Replace(e.Uri.ToString(), @".*?showthread\.php\?t=(\d+).*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline), out threadId);
+                    if (threadId > 0)
                     {
-                        Messenger.Default.Send<string>("ThreadView.xaml?id=" + t + "&type=" + (Regex.Replace(e.Uri.ToString(), @".*?bbs\.et8\.net/(.*?)/.*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline) == "live" ? "1" : "0"), "NavigationRequest");
+                        Messenger.Default.Send<string>("ThreadView.xaml?id=" + threadId + "&type=" + (Regex.Replace(e.Uri.ToString(), @".*?bbs\.et8\.net/(.*?)/.*", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline) == "live" ? "1" : "0"), "NavigationRequest");
                     }
                     else
                     {

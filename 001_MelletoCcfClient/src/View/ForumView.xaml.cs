@@ -117,9 +117,9 @@ namespace Melleto.CcfClient.View
 
     private void ThreadHyperlinkButton_Click(object sender, RoutedEventArgs e)
     {
-      ThreadModel mode = (ThreadModel)((HyperlinkButton)sender).DataContext;
+      ThreadModel model = (ThreadModel)((HyperlinkButton)sender).DataContext;
       // Opening a thread passes only id and type, so ThreadView keeps its previous Name.
-      Messenger.Default.Send("ThreadView.xaml?id=" + mode.Id + "&type=" + mode.Type, "NavigationRequest");
+      Messenger.Default.Send("ThreadView.xaml?id=" + model.Id + "&type=" + model.Type, "NavigationRequest");
     }
 
     private void appbarAddBtn_Click(object sender, EventArgs e)

@@ -51,33 +51,33 @@ namespace Melleto.CcfClient.ViewModel
                 // parsed.
                 ThreadList.Clear();
                 var page = _curPage;
-                CcfInstance.Instance.GetHttpHtml(Type, "subscription.php?do=viewsubscription&daysprune=-1&folderid=all&page=" + _curPage, (v, s) =>
+                CcfInstance.Instance.GetHttpHtml(Type, "subscription.php?do=viewsubscription&daysprune=-1&folderid=all&page=" + _curPage, (location, html) =>
                 {
                     // A reply for a page left before it came is dropped, so two pages never mix.
                     if (page != _curPage) return;
                     var doc = new HtmlDocument();
-                    doc.LoadHtml(s);
+                    doc.LoadHtml(html);
                     // Only divs whose class is one of the five thread row classes count as thread
                     // entries.
-                    var threadlist = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null && (
+                    var threadNodes = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null && (
                         n.Attributes["class"].Value == "thread_new" || n.Attributes["class"].Value == "thread_lock" || n.Attributes["class"].Value == "thread"
                         || n.Attributes["class"].Value == "thread_moved" || n.Attributes["class"].Value == "sticky"));
-                    foreach (var thread in threadlist)
+                    foreach (var thread in threadNodes)
                     {
                         var subject = thread.Element("a");
-                        var threadview = new ThreadModel();
+                        var threadModel = new ThreadModel();
                         // The Id is the href with the "showthread.php?t=" prefix removed, e.g.
                         // "showthread.php?t=123" gives "123".
-                        threadview.Id = subject.Attributes["href"].Value.Replace("showthread.php?t=", "");
-                        threadview.Name = HttpUtility.HtmlDecode(subject.InnerText);
-                        threadview.Type = Type;
+                        threadModel.Id = subject.Attributes["href"].Value.Replace("showthread.php?t=", "");
+                        threadModel.Name = HttpUtility.HtmlDecode(subject.InnerText);
+                        threadModel.Type = Type;
                         // The author comes from the first following sibling div with class
                         // "windowbg"; if none is found, Author stays null.
-                        for (var node = thread.NextSibling; node != null; node = node.NextSibling)
+                        for (var userNode = thread.NextSibling; userNode != null; userNode = userNode.NextSibling)
                         {
-                            if (node.Name == "div" && node.Attributes != null && node.Attributes["class"] != null && node.Attributes["class"].Value == "windowbg")
+                            if (userNode.Name == "div" && userNode.Attributes != null && userNode.Attributes["class"] != null && userNode.Attributes["class"].Value == "windowbg")
                             {
-                                threadview.Author = HttpUtility.HtmlDecode(node.InnerText.Trim());
+                                threadModel.Author = HttpUtility.HtmlDecode(userNode.InnerText.Trim());
                                 break;
                             }
                         }
@@ -85,24 +85,24 @@ namespace Melleto.CcfClient.ViewModel
                         // "showthread.php?t=123&page=4" gives "4".
                         var span = thread.Element("span");
                         if (span != null)
-                            threadview.Multi =
+                            threadModel.Multi =
                                 HttpUtility.HtmlDecode(
                                     span.Elements("a")
                                         .Last()
                                         .Attributes["href"].Value)
-                                    .Replace("showthread.php?t=" + threadview.Id + "&page=", "");
-                        ThreadList.Add(threadview);
+                                    .Replace("showthread.php?t=" + threadModel.Id + "&page=", "");
+                        ThreadList.Add(threadModel);
                     }
 
-                    var lastPage = doc.DocumentNode.Descendants("a").Where(
+                    var pageTag = doc.DocumentNode.Descendants("a").Where(
                         n =>
                         n.Attributes != null && n.Attributes["name"] != null &&
                         n.Attributes["name"].Value == "PageNav")
                         .FirstOrDefault();
                     // The page count is the number before "页" after "共" in the PageNav text; with
                     // no PageNav anchor there is a single page.
-                    _maxPage = lastPage != null
-                                   ? Int32.Parse(Regex.Replace(lastPage.ParentNode.FirstChild.InnerText, ".*?共(\\d+)页",
+                    _maxPage = pageTag != null
+                                   ? Int32.Parse(Regex.Replace(pageTag.ParentNode.FirstChild.InnerText, ".*?共(\\d+)页",
                                                                "$1",
                                                                RegexOptions.IgnoreCase | RegexOptions.Singleline))
                                    : 1;

@@ -114,12 +114,12 @@ namespace Melleto.CcfClient.ViewModel
                 // The lists are cleared before the request, so they stay empty until the response
                 // arrives and the callback fills them.
                 var page = this._curPage;
-                CcfInstance.Instance.GetHttpHtml(this.Type, "forumdisplay.php?f=" + this.Id + "&order=desc&page=" + this._curPage+RandomUrl, (v, s) =>
+                CcfInstance.Instance.GetHttpHtml(this.Type, "forumdisplay.php?f=" + this.Id + "&order=desc&page=" + this._curPage+RandomUrl, (location, html) =>
                 {
                     // A reply for a page left before it came is dropped, so two pages never mix.
                     if (page != this._curPage) return;
                     HtmlDocument hd = new HtmlDocument();
-                    hd.LoadHtml(s);
+                    hd.LoadHtml(html);
                     var threadNodes = hd.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&
                         (n.Attributes["class"].Value == "thread_new" || n.Attributes["class"].Value == "thread_lock" || n.Attributes["class"].Value == "thread" || n.Attributes["class"].Value == "thread_moved"));
                     // A page that holds no thread rows is taken to be a list of child forums.
@@ -127,10 +127,10 @@ namespace Melleto.CcfClient.ViewModel
                     foreach (HtmlNode hn in threadNodes)
                     {
                         //抓取主题帖
-                        var temp = hn.Element("a");
+                        var link = hn.Element("a");
                         ThreadModel tm = new ThreadModel();
-                        tm.Id = temp.Attributes["href"].Value.Replace("showthread.php?t=", "");
-                        tm.Name = HttpUtility.HtmlDecode(temp.InnerText);
+                        tm.Id = link.Attributes["href"].Value.Replace("showthread.php?t=", "");
+                        tm.Name = HttpUtility.HtmlDecode(link.InnerText);
                         tm.Type = this.Type;
                         // The author sits in the first following sibling div with class
                         // "windowbg"; if there is none, Author is left unset.
@@ -158,11 +158,11 @@ namespace Melleto.CcfClient.ViewModel
                     foreach (HtmlNode hn in mainNodes)//标题层
                     {
                         //抓取分类表
-                        var temp = hn.Element("a");
+                        var link = hn.Element("a");
                         ForumModel fm = new ForumModel();
                         fm.Category = this.Name;
-                        fm.Id = temp.Attributes["href"].Value.Replace("forumdisplay.php?f=", "");
-                        fm.Name = HttpUtility.HtmlDecode(temp.InnerText.Trim());
+                        fm.Id = link.Attributes["href"].Value.Replace("forumdisplay.php?f=", "");
+                        fm.Name = HttpUtility.HtmlDecode(link.InnerText.Trim());
                         fm.Type = this.Type;
                         ChildForum.Add(fm);
                     }

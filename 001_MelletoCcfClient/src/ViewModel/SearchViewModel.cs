@@ -85,7 +85,7 @@ namespace Melleto.CcfClient.ViewModel
       }
     }
 
-    #region catch-catch记录数
+    #region CurPage
     private int _curPage;
     private int _maxPage;
     public int CurPage
@@ -106,14 +106,14 @@ namespace Melleto.CcfClient.ViewModel
         ThreadList.Clear();
         // Results are fetched 30 per page.
         var page = _curPage;
-        CcfInstance.Instance.GetHttpHtml(Type, "search.php?searchid=" + Id + "&pp=30&page=" + _curPage, (v, s) =>
+        CcfInstance.Instance.GetHttpHtml(Type, "search.php?searchid=" + Id + "&pp=30&page=" + _curPage, (location, html) =>
         {
           // A reply for a page left before it came is dropped, so two pages never mix.
           if (page != _curPage) return;
 
 
           HtmlDocument doc = new HtmlDocument();
-          doc.LoadHtml(s);
+          doc.LoadHtml(html);
           var nodes = from n in doc.DocumentNode.Descendants("div")
                       where n.Attributes != null && n.Attributes["class"] != null
                        && (n.Attributes["class"].Value == "thread_new" || n.Attributes["class"].Value == "thread_lock" || n.Attributes["class"].Value == "thread" || n.Attributes["class"].Value == "thread_moved" || n.Attributes["class"].Value == "sticky")
@@ -132,41 +132,41 @@ namespace Melleto.CcfClient.ViewModel
 
             // The author is the first following sibling div with class "windowbg"; if there is
             // none, Author is not set.
-            for (var last = node.NextSibling; last != null; last = last.NextSibling)
+            for (var userNode = node.NextSibling; userNode != null; userNode = userNode.NextSibling)
             {
-              if (last.Name == "div" && last.Attributes != null && last.Attributes["class"] != null && last.Attributes["class"].Value == "windowbg")
+              if (userNode.Name == "div" && userNode.Attributes != null && userNode.Attributes["class"] != null && userNode.Attributes["class"].Value == "windowbg")
               {
-                thread.Author = System.Net.HttpUtility.HtmlDecode(last.InnerText.Trim());
+                thread.Author = System.Net.HttpUtility.HtmlDecode(userNode.InnerText.Trim());
                 break;
               }
             }
 
-            var url = node.Element("span");
-            if (url != null)
+            var span = node.Element("span");
+            if (span != null)
             {
               // Multi is the page number from the last page link, for example
               // "showthread.php?t=42&page=5" gives "5".
-              thread.Multi = System.Net.HttpUtility.HtmlDecode(url.Elements("a").Last().Attributes["href"].Value).Replace("showthread.php?t=" + thread.Id + "&page=", "");
+              thread.Multi = System.Net.HttpUtility.HtmlDecode(span.Elements("a").Last().Attributes["href"].Value).Replace("showthread.php?t=" + thread.Id + "&page=", "");
             }
             ThreadList.Add(thread);
           }
 
-          var name = (from n in doc.DocumentNode.Descendants("div")
-                      where n.Attributes != null && n.Attributes["class"] != null
-                      && n.Attributes["class"].Value == "titlebg" select n).FirstOrDefault();
+          var titleNode = (from n in doc.DocumentNode.Descendants("div")
+                           where n.Attributes != null && n.Attributes["class"] != null
+                           && n.Attributes["class"].Value == "titlebg" select n).FirstOrDefault();
 
-          if (name != null)
+          if (titleNode != null)
           {
-            Name = System.Net.HttpUtility.HtmlDecode(name.InnerText);
+            Name = System.Net.HttpUtility.HtmlDecode(titleNode.InnerText);
           }
 
-          var maxpge = (from n in doc.DocumentNode.Descendants("a")
-                        where n.Attributes != null && n.Attributes["name"] != null
-                         && n.Attributes["name"].Value == "PageNav" select n).FirstOrDefault();
+          var pageTag = (from n in doc.DocumentNode.Descendants("a")
+                         where n.Attributes != null && n.Attributes["name"] != null
+                          && n.Attributes["name"].Value == "PageNav" select n).FirstOrDefault();
 
           // The page count comes from the text before the PageNav anchor, for example "…共7页" gives
           // 7; with no anchor it is 1.
-          _maxPage = maxpge == null ? 1 : int.Parse(Regex.Replace(maxpge.ParentNode.FirstChild.InnerText, @".*?共(\d+)页", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
+          _maxPage = pageTag == null ? 1 : int.Parse(Regex.Replace(pageTag.ParentNode.FirstChild.InnerText, @".*?共(\d+)页", "$1", RegexOptions.IgnoreCase | RegexOptions.Singleline));
 
 
           // The navigation buttons are updated only after the page count is known.

@@ -103,12 +103,12 @@ namespace Melleto.CcfClient.ViewModel
                 // RandomUrl is appended so a refresh is not served from cache; it is reset after
                 // each load.
                 var page = _curPage;
-                CcfInstance.Instance.GetHttpHtml(Type, "showthread.php?" + url + "&page=" + _curPage + RandomUrl, (v, s) =>
+                CcfInstance.Instance.GetHttpHtml(Type, "showthread.php?" + url + "&page=" + _curPage + RandomUrl, (location, html) =>
                 {
                     // A reply for a page left before it came is dropped, so two pages never mix.
                     if (page != _curPage) return;
                     HtmlDocument doc = new HtmlDocument();
-                    doc.LoadHtml(s);
+                    doc.LoadHtml(html);
 
                     // 获取标题
                     var titleHtmlNode = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "titlebg").FirstOrDefault();
@@ -120,18 +120,18 @@ namespace Melleto.CcfClient.ViewModel
                     
 
                     // 获取消息
-                    var someHtml = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "windowbg2");
+                    var postNodes = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "windowbg2");
                     
 
                     // Each windowbg2 div starts one post; none means the thread does not exist.
-                    if (someHtml.Count() == 0) {
+                    if (postNodes.Count() == 0) {
                         AlertHelper.Alert("主题不存在", 2000);
                         return;
                     }
 
                     int i = 0;
 
-                    foreach (HtmlNode node in someHtml)
+                    foreach (HtmlNode node in postNodes)
                     {
                         PostModel post = new PostModel();
                         post.Type = Type;
@@ -163,16 +163,16 @@ namespace Melleto.CcfClient.ViewModel
                                     var img = hn.Descendants("img").Where(n => n.Attributes != null && n.Attributes["class"] != null && n.Attributes["class"].Value == "attach");
                                     foreach (HtmlNode imgNode in img)
                                     {
-                                        string url2 = HttpUtility.HtmlDecode(imgNode.Attributes["src"].Value);
+                                        string attachUrl = HttpUtility.HtmlDecode(imgNode.Attributes["src"].Value);
                                         // Keeps the digits after "attachmentid=", e.g.
                                         // "attachment.php?attachmentid=77&d=1" gives 77.
-                                        int fileId = int.Parse(Regex.Replace(url2, @".*?attachmentid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
-                                        ((List<AttachModel>)post.Attach).Add(new AttachModel
+                                        int fileId = int.Parse(Regex.Replace(attachUrl, @".*?attachmentid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
+                                        post.Attach.Add(new AttachModel
                                         {
                                             Id = fileId,
                                             ForumType = Type,
                                             Type = "IMAGE",
-                                            Url = url2,
+                                            Url = attachUrl,
                                         });
                                     }
 
@@ -182,15 +182,15 @@ namespace Melleto.CcfClient.ViewModel
                                         // File rows are expected to hold the link as the first
                                         // child of the second cell.
                                         var tdNode = fileNode.ChildNodes[1].ChildNodes[0];
-                                        string url2 = HttpUtility.HtmlDecode(tdNode.Attributes["href"].Value);
-                                        int fileId = int.Parse(Regex.Replace(url2, @".*?attachmentid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
-                                        ((List<AttachModel>)post.Attach).Add(new AttachModel
+                                        string attachUrl = HttpUtility.HtmlDecode(tdNode.Attributes["href"].Value);
+                                        int fileId = int.Parse(Regex.Replace(attachUrl, @".*?attachmentid=(\d+).*", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
+                                        post.Attach.Add(new AttachModel
                                         {
                                             Id = fileId,
                                             Type = "FILE",
                                             ForumType = Type,
                                             Name = tdNode.InnerText.Trim(),
-                                            Url = url2
+                                            Url = attachUrl
                                         });
                                     }
                                     continue;
@@ -210,12 +210,12 @@ namespace Melleto.CcfClient.ViewModel
                         i++;
                     }
 
-                    var pageHtml = doc.DocumentNode.Descendants("a").Where(n => n.Attributes != null && n.Attributes["name"] != null && n.Attributes["name"].Value == "PageNav").FirstOrDefault();
+                    var pageTag = doc.DocumentNode.Descendants("a").Where(n => n.Attributes != null && n.Attributes["name"] != null && n.Attributes["name"].Value == "PageNav").FirstOrDefault();
                     // Without a page navigation link the thread has one page; otherwise the count
                     // comes from "共N页", e.g. "第1页 共5页" gives 5.
-                    _maxPage = pageHtml == null
+                    _maxPage = pageTag == null
                         ? 1
-                        : int.Parse(Regex.Replace(pageHtml.ParentNode.FirstChild.InnerText, @".*?共(\d+)页", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
+                        : int.Parse(Regex.Replace(pageTag.ParentNode.FirstChild.InnerText, @".*?共(\d+)页", "$1", RegexOptions.Singleline | RegexOptions.IgnoreCase));
 
 
                     RandomUrl = string.Empty;
