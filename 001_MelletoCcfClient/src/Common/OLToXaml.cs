@@ -18,21 +18,21 @@ namespace Melleto.CcfClient.Common
         /// </summary>
         public override void ApplyType(HtmlNode htmlNode, Block block,int forumType)
         {
-            var xhtmlNode =  new InlineUIContainer();
-            var xhtmlNodeChildren = new StackPanel();
-            xhtmlNode.Child = xhtmlNodeChildren;
+            var container =  new InlineUIContainer();
+            var panel = new StackPanel();
+            container.Child = panel;
             // The 25-unit left margin indents the list within the paragraph.
-            xhtmlNodeChildren.Margin = new System.Windows.Thickness(25, 0, 0, 0);
+            panel.Margin = new System.Windows.Thickness(25, 0, 0, 0);
             var i = 0;
             foreach(var node in htmlNode.ChildNodes)
             {
                 if (!node.Name.Equals("li")) continue;
                 i++;
-                var temp = new TextBlock();
-                temp.Text = i + ".  " + node.InnerText;
-                xhtmlNodeChildren.Children.Add(temp);
+                var line = new TextBlock();
+                line.Text = i + ".  " + node.InnerText;
+                panel.Children.Add(line);
             }
-            (block as Paragraph).Inlines.Add(xhtmlNode);
+            (block as Paragraph).Inlines.Add(container);
         }
     }
 }

@@ -48,8 +48,8 @@ namespace Melleto.CcfClient.Common
                     try
                     {
                         var txtBlck = new TextBlock();
-                        var udata = trs.ElementAt(i).ChildNodes.Where(c1 => c1.Name.ToLower() == "td").ElementAt(j);
-                        txtBlck.Text = udata.InnerText;
+                        var cell = trs.ElementAt(i).ChildNodes.Where(c1 => c1.Name.ToLower() == "td").ElementAt(j);
+                        txtBlck.Text = cell.InnerText;
                         txtBlck.SetValue(Grid.RowProperty, i);
                         txtBlck.SetValue(Grid.ColumnProperty, j);
                         grid.Children.Add(txtBlck);

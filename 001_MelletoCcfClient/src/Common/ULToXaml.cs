@@ -17,19 +17,19 @@ namespace Melleto.CcfClient.Common
         /// </summary>
         public override void ApplyType(HtmlNode htmlNode, Block block,int forumType)
         {
-            var xhtmlNode = new InlineUIContainer();
-            var xhtmlNodeChildren = new StackPanel();
-            xhtmlNode.Child = xhtmlNodeChildren;
+            var container = new InlineUIContainer();
+            var panel = new StackPanel();
+            container.Child = panel;
             // A 25-unit left margin indents these bullet lines the same as the numbered lists.
-            xhtmlNodeChildren.Margin = new System.Windows.Thickness(25,0,0,0);
+            panel.Margin = new System.Windows.Thickness(25,0,0,0);
             foreach (var node in htmlNode.ChildNodes)
             {
                 if (!node.Name.Equals("li")) continue;
-                var temp = new TextBlock();
-                temp.Text = "« " + node.InnerText;
-                xhtmlNodeChildren.Children.Add(temp);
+                var line = new TextBlock();
+                line.Text = "« " + node.InnerText;
+                panel.Children.Add(line);
             }
-            (block as Paragraph).Inlines.Add(xhtmlNode);
+            (block as Paragraph).Inlines.Add(container);
         }
     }
 }
