@@ -187,14 +187,14 @@ namespace Melleto.TiZhi
             panel.Children.Add(new TextBlock() { FontSize = 36, Text = title, TextAlignment = TextAlignment.Center, Margin = new Thickness(0, 0, 0, 12) });
             // Leaves room for the title, the tip and the margins; the text scrolls inside this
             // height.
-            var heigh = LayoutRoot.ActualHeight - 250;
+            var height = LayoutRoot.ActualHeight - 250;
             
                 var sp = new ScrollViewer()
                 {
                     Content = new TextBlock() { FontSize = 20, Text = msg.Replace(" ", string.Empty), TextAlignment = TextAlignment.Center, TextWrapping = TextWrapping.Wrap },
                     VerticalAlignment = VerticalAlignment.Top,
-                    MinHeight = heigh,
-                    MaxHeight = heigh,
+                    MinHeight = height,
+                    MaxHeight = height,
                     Margin = new Thickness(0, 0, 0, 12),
                     Padding = new Thickness(0)
                 };

@@ -105,7 +105,7 @@ namespace Melleto.TiZhi
 
         public void AddPick(int point)
         {
-            Models.PickModel pick = new PickModel
+            PickModel pick = new PickModel
             {
                 AskId = this.currentAsk.Id,
                 TestId = this.currentTest.Id,
