@@ -35,31 +35,31 @@ namespace Melleto.CcfClient.Common
         {
             // The list is drawn with controls inside an InlineUIContainer because a paragraph can
             // only hold inlines.
-            InlineUIContainer i = new InlineUIContainer();
-            StackPanel p = new StackPanel();
-            i.Child = p;
+            InlineUIContainer container = new InlineUIContainer();
+            StackPanel panel = new StackPanel();
+            container.Child = panel;
 
             // Every child, including whitespace text nodes, becomes an italic TextBlock.
             foreach (HtmlNode node in htmlNode.ChildNodes)
             {
-                TextBlock t = new TextBlock();               
-                t.Text = node.InnerText;
-                t.FontStyle = System.Windows.FontStyles.Italic;
+                TextBlock line = new TextBlock();               
+                line.Text = node.InnerText;
+                line.FontStyle = System.Windows.FontStyles.Italic;
                 // dd lines are indented 25 against 15 for dt, so answers sit under their heading;
                 // other nodes get no margin.
                 switch (node.Name.ToLower())
                 {
                     case "dt":
-                        t.Margin = new Thickness(15, 0, 0, 0);
+                        line.Margin = new Thickness(15, 0, 0, 0);
                         break;
                     case "dd":                       
-                        t.Margin = new Thickness(25, 0, 0, 0);
+                        line.Margin = new Thickness(25, 0, 0, 0);
                         break;
                 }
-                p.Children.Add(t);
+                panel.Children.Add(line);
             }
 
-            (block as Paragraph).Inlines.Add(i);
+            (block as Paragraph).Inlines.Add(container);
         }
 
     }

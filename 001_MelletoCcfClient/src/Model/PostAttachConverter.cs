@@ -32,11 +32,11 @@ namespace Melleto.CcfClient.Model
                 throw new NotSupportedException();
             }
 
-            List<AttachModel> model = value as List<AttachModel>;
+            List<AttachModel> attachList = value as List<AttachModel>;
             System.Windows.Controls.StackPanel result = new System.Windows.Controls.StackPanel();
 
             // An empty list yields an empty StackPanel with no child panels.
-            if (model.Count > 0)
+            if (attachList.Count > 0)
             {
                 WrapPanel imagePanel = new WrapPanel();
                 var filePanel = new System.Windows.Controls.StackPanel();
@@ -45,7 +45,7 @@ namespace Melleto.CcfClient.Model
                 // order.
                 int ip = 0;
                 int fp = 0;
-                foreach (AttachModel m in model)
+                foreach (AttachModel m in attachList)
                 {
                     if (m.Type == "IMAGE")
                     {

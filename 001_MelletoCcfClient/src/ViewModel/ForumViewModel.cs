@@ -118,9 +118,9 @@ namespace Melleto.CcfClient.ViewModel
                 {
                     // A reply for a page left before it came is dropped, so two pages never mix.
                     if (page != this._curPage) return;
-                    HtmlDocument hd = new HtmlDocument();
-                    hd.LoadHtml(html);
-                    var threadNodes = hd.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&
+                    HtmlDocument doc = new HtmlDocument();
+                    doc.LoadHtml(html);
+                    var threadNodes = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&
                         (n.Attributes["class"].Value == "thread_new" || n.Attributes["class"].Value == "thread_lock" || n.Attributes["class"].Value == "thread" || n.Attributes["class"].Value == "thread_moved"));
                     // A page that holds no thread rows is taken to be a list of child forums.
                     ShowChildForum = threadNodes.Count() == 0;
@@ -152,10 +152,10 @@ namespace Melleto.CcfClient.ViewModel
                         ThreadList.Add(tm);
                     }
 
-                    var mainNodes = hd.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&
+                    var childForumNodes = doc.DocumentNode.Descendants("div").Where(n => n.Attributes != null && n.Attributes["class"] != null &&
                         (n.Attributes["class"].Value == "newtitlebg" || n.Attributes["class"].Value == "oldtitlebg"));
-                    HasChildForum = mainNodes.Count() > 0;
-                    foreach (HtmlNode hn in mainNodes)//标题层
+                    HasChildForum = childForumNodes.Count() > 0;
+                    foreach (HtmlNode hn in childForumNodes)//标题层
                     {
                         //抓取分类表
                         var link = hn.Element("a");
@@ -167,7 +167,7 @@ namespace Melleto.CcfClient.ViewModel
                         ChildForum.Add(fm);
                     }
 
-                    var pageTag = hd.DocumentNode.Descendants("a").Where(n => n.Attributes != null && n.Attributes["name"] != null &&
+                    var pageTag = doc.DocumentNode.Descendants("a").Where(n => n.Attributes != null && n.Attributes["name"] != null &&
                         n.Attributes["name"].Value == "PageNav").FirstOrDefault();
                     // The page count comes from the "共N页" text beside the PageNav anchor, for
                     // example "共12页" gives 12; without that anchor the forum has a single page.
